@@ -20,7 +20,7 @@ public class ServerTests
         }
         try
         {
-            // polled once the server listens
+            // actions are polled once the server listens
             File.WriteAllText(action, "");
             await Logged("Contents of WriteText.txt = ");
             var clients = new[] { new ClientWebSocket(), new ClientWebSocket() };
