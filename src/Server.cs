@@ -41,12 +41,12 @@ namespace Fleck.Samples.ConsoleApp
                 socket.OnOpen = () =>
                 {
                     Console.WriteLine("Open!");
-                    allSockets.Add(socket);
+                    lock (allSockets) allSockets.Add(socket);
                 };
                 socket.OnClose = () =>
                 {
                     Console.WriteLine("Close!");
-                    allSockets.Remove(socket);
+                    lock (allSockets) allSockets.Remove(socket);
                 };
                 socket.OnMessage = message =>
                 {
@@ -68,10 +68,10 @@ namespace Fleck.Samples.ConsoleApp
                     {
                         string contents = File.ReadAllText(path);
                         Console.WriteLine("Contents of WriteText.txt = {0}", contents);
-                        // Iterate over a copy, because OnOpen and OnClose add and remove
-                        // connections while this loop sends, and changing a List during a foreach
-                        // over it throws.
-                        foreach (var s1 in allSockets.ToList())
+                        // Send under the lock, because OnOpen and OnClose add and remove
+                        // connections on other threads, and a List used by two threads at once
+                        // breaks.
+                        lock (allSockets) foreach (var s1 in allSockets.ToList())
                         {
                              s1.Send(contents);
                         }

@@ -1,4 +1,4 @@
-// Stand-in for the Fleck WebSocket library (not served here): the members Server.cs calls, on .NET's own classes.
+// Stand-in for the Fleck WebSocket library (not served here): the members Server.cs calls.
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
@@ -66,7 +66,7 @@ class WebSocketConnection : IWebSocketConnection
         }
         catch (WebSocketException)
         {
-            // the client dropped without closing
+            // a dropped client
         }
         OnClose();
     }
