@@ -16,8 +16,8 @@ namespace Fleck.Samples.ConsoleApp
             MyName = Dns.GetHostName();   //get my own name
 
             // Get my own ip: 
-            IPHostEntry meh = Dns.GetHostEntry(MyName); 
-            IPAddress [] MyIpAddresses = meh.AddressList;
+            IPHostEntry MyHost = Dns.GetHostEntry(MyName); 
+            IPAddress [] MyIpAddresses = MyHost.AddressList;
 
 
             Console.WriteLine();
